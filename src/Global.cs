@@ -96,6 +96,16 @@ public static class Global
     }
 
 
+    public static string EndPoint
+    {
+        get
+        {
+            var settingsFile = "svc_appsettings.json";
+            var json = JToken.Parse(File.Exists(settingsFile) ? File.ReadAllText(settingsFile) : "{}");
+            return json["EndPoint"] != null ? json["EndPoint"].ToObject<string>() : "https://valdevia.example";
+        }
+    }
+
     public static string RootFolder {
         get { return new FileInfo("test.txt").DirectoryName + "/"; }
     }

@@ -110,7 +110,7 @@ namespace CallaNor
                 var rootFolder = Global.RootFolder;
                 var appFolder = Global.RootFolder + "app/";
                 int preProgressPercentage = -1;
-                if (fm.DownloadFiles("https://valdevia.example",
+                if (fm.DownloadFiles(Global.EndPoint,
                     installInfoData.sys_version, (webClient, downloadArgs) =>
                     {
                         if (downloadArgs.Cancelled)
@@ -194,7 +194,7 @@ namespace CallaNor
             installInfo = "";
             try
             {
-                var endPoint = "https://valdevia.example";
+                var endPoint = Global.EndPoint;
                 WebClient webClient = Global.CreateClient();
                 if (webClient != null)
                 {
