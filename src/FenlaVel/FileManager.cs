@@ -147,14 +147,14 @@ namespace FenlaVel
            
             var bakuppath = bakupFolder+"/" + version + "/";
             if (!string.IsNullOrEmpty(subFolder)) bakuppath = bakuppath + subFolder + "/";
-            if (!string.IsNullOrEmpty(subFolder)) rootFolder = rootFolder + subFolder+"/";
+            var targetFolder = string.IsNullOrEmpty(subFolder) ? rootFolder : rootFolder + subFolder + "/";
             if (Directory.Exists(bakuppath))
             {
 
                 foreach (var fileName in Directory.GetFiles(bakuppath))
                 {
 
-                        var newFile = fileName.Replace(bakuppath, rootFolder);
+                        var newFile = fileName.Replace(bakuppath, targetFolder);
                         FileInfo fInfo = new FileInfo(newFile);
                         if (!Directory.Exists(fInfo.Directory.FullName)) Directory.CreateDirectory(fInfo.Directory.FullName);
                         File.Copy(fileName, newFile, true);

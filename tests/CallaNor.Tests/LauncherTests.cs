@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CallaNor.Tests
+{
+    // Runs CallaNor.exe with mono as a user does, in a new folder, against the stand-in version server.
+    public class LauncherTests : IDisposable
+    {
+        static readonly string Stubs = FindStubs();
+        readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+        readonly int port = FreePort();
+        readonly List<Process> started = new List<Process>();
+
+        public LauncherTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            foreach (var process in started)
+            {
+                try { process.Kill(); } catch { }
+            }
+            Directory.Delete(folder, true);
+        }
+
+        static string FindStubs()
+        {
+            var dir = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
+            while (!Directory.Exists(Path.Combine(dir.FullName, "stubs"))) dir = dir.Parent;
+            return Path.Combine(dir.FullName, "stubs");
+        }
+
+        static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var free = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return free;
+        }
+
+        Process Start(string file, string arguments)
+        {
+            var process = Process.Start(new ProcessStartInfo(file, arguments) { UseShellExecute = false, WorkingDirectory = folder });
+            started.Add(process);
+            return process;
+        }
+
+        void StartServer(string releaseJson)
+        {
+            Start("python3", string.Format("\"{0}/version_server.py\" {1} \"{2}\" \"{0}/release/files\"", Stubs, port, releaseJson));
+            for (int i = 0; i < 100; i++)
+            {
+                try { new TcpClient("127.0.0.1", port).Close(); return; }
+                catch (SocketException) { Thread.Sleep(100); }
+            }
+        }
+
+        void Settings(string json)
+        {
+            File.WriteAllText(Path.Combine(folder, "svc_appsettings.json"), json);
+        }
+
+        int RunLauncher(string arguments = "")
+        {
+            var launcher = Start("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CallaNor.exe") + "\" " + arguments);
+            Assert.True(launcher.WaitForExit(90000), "the launcher did not end");
+            return launcher.ExitCode;
+        }
+
+        string ClientLog()
+        {
+            var log = Path.Combine(folder, "app", "FenlaVelNetcore.log");
+            for (int i = 0; i < 150 && !File.Exists(log); i++) Thread.Sleep(100);
+            Thread.Sleep(200);
+            return File.ReadAllText(log).Trim();
+        }
+
+        void AssertInstalled()
+        {
+            Assert.Equal(137, RunLauncher()); // the launcher ends itself with Kill after an install
+            Assert.True(File.Exists(Path.Combine(folder, "app", "FenlaVelNetcore.exe")));
+            Assert.Equal(File.ReadAllText(Path.Combine(Stubs, "release", "files", "datos", "notas.txt")), File.ReadAllText(Path.Combine(folder, "app", "datos", "notas.txt")));
+            var settings = JObject.Parse(File.ReadAllText(Path.Combine(folder, "appsettings.json")));
+            Assert.Equal("2.1.0", (string)settings["Version"]);
+            Assert.Equal("2.1.0.7", (string)settings["Sys_Version"]);
+            Assert.Empty(Directory.GetFiles(Path.Combine(folder, "vesselapps", "downloading")));
+            Assert.Equal("|" + Path.Combine(folder, "app"), ClientLog());
+        }
+
+        [Fact]
+        public void FirstInstallEndsRunningClientsAndStartsTheNewOne()
+        {
+            StartServer(Path.Combine(Stubs, "release", "release.json"));
+            Settings("{\"EndPoint\": \"http://127.0.0.1:" + port + "\"}");
+            File.Copy("/bin/sleep", Path.Combine(folder, "FenlaVelNetcore"));
+            var runningClient = Start(Path.Combine(folder, "FenlaVelNetcore"), "300");
+
+            AssertInstalled();
+            Assert.True(runningClient.HasExited);
+        }
+
+        [Fact]
+        public void InstallGoesThroughTheProxy()
+        {
+            StartServer(Path.Combine(Stubs, "release", "release.json"));
+            Settings("{\"EndPoint\": \"http://valdevia.invalid\", \"Proxy\": {\"UseProxy\": true, \"UseDefault\": true, \"Direccion\": \"127.0.0.1\", \"Puerto\": " + port + "}}");
+            File.WriteAllText(Path.Combine(folder, "appsettings.json"), "{\"Version\": \"2.0.0\"}");
+
+            AssertInstalled();
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void InstalledVersionStartsTheClientWithTheArguments(bool serverUp)
+        {
+            if (serverUp) StartServer(Path.Combine(Stubs, "release", "release.json"));
+            Settings("{\"EndPoint\": \"http://127.0.0.1:" + port + "\"}");
+            File.WriteAllText(Path.Combine(folder, "appsettings.json"), "{\"Version\": \"2.1.0\"}");
+            Directory.CreateDirectory(Path.Combine(folder, "app"));
+            File.Copy(Path.Combine(Stubs, "release", "files", "FenlaVelNetcore.exe"), Path.Combine(folder, "app", "FenlaVelNetcore.exe"));
+
+            Assert.Equal(0, RunLauncher("-perfil demo"));
+            Assert.Equal("-perfil demo|" + Path.Combine(folder, "app"), ClientLog());
+            Assert.False(Directory.Exists(Path.Combine(folder, "vesselapps")));
+        }
+
+        [Fact]
+        public void ReleaseWithoutFilesInstallsNothing()
+        {
+            var release = JObject.Parse(File.ReadAllText(Path.Combine(Stubs, "release", "release.json")));
+            release["files_scripts"] = "";
+            File.WriteAllText(Path.Combine(folder, "release.json"), release.ToString());
+            StartServer(Path.Combine(folder, "release.json"));
+            Settings("{\"EndPoint\": \"http://127.0.0.1:" + port + "\"}");
+
+            RunLauncher();
+            Assert.False(Directory.Exists(Path.Combine(folder, "app")));
+            Assert.False(File.Exists(Path.Combine(folder, "appsettings.json")));
+        }
+    }
+}
