@@ -16,6 +16,7 @@ namespace CallaNor.Tests
     public class LauncherTests : IDisposable
     {
         static readonly string Stubs = FindStubs();
+        static readonly string SampleRelease = Path.Combine(Stubs, "release", "release.json");
         readonly string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         readonly int port = FreePort();
         readonly List<Process> started = new List<Process>();
@@ -102,7 +103,7 @@ namespace CallaNor.Tests
         [Fact]
         public void FirstInstallEndsRunningClientsAndStartsTheNewOne()
         {
-            StartServer(Path.Combine(Stubs, "release", "release.json"));
+            StartServer(SampleRelease);
             Settings("{\"EndPoint\": \"http://127.0.0.1:" + port + "\"}");
             File.Copy("/bin/sleep", Path.Combine(folder, "FenlaVelNetcore"));
             var runningClient = Start(Path.Combine(folder, "FenlaVelNetcore"), "300");
@@ -114,7 +115,7 @@ namespace CallaNor.Tests
         [Fact]
         public void InstallGoesThroughTheProxy()
         {
-            StartServer(Path.Combine(Stubs, "release", "release.json"));
+            StartServer(SampleRelease);
             Settings("{\"EndPoint\": \"http://valdevia.invalid\", \"Proxy\": {\"UseProxy\": true, \"UseDefault\": true, \"Direccion\": \"127.0.0.1\", \"Puerto\": " + port + "}}");
             File.WriteAllText(Path.Combine(folder, "appsettings.json"), "{\"Version\": \"2.0.0\"}");
 
@@ -126,7 +127,7 @@ namespace CallaNor.Tests
         [InlineData(false)]
         public void InstalledVersionStartsTheClientWithTheArguments(bool serverUp)
         {
-            if (serverUp) StartServer(Path.Combine(Stubs, "release", "release.json"));
+            if (serverUp) StartServer(SampleRelease);
             Settings("{\"EndPoint\": \"http://127.0.0.1:" + port + "\"}");
             File.WriteAllText(Path.Combine(folder, "appsettings.json"), "{\"Version\": \"2.1.0\"}");
             Directory.CreateDirectory(Path.Combine(folder, "app"));
@@ -140,7 +141,7 @@ namespace CallaNor.Tests
         [Fact]
         public void ReleaseWithoutFilesInstallsNothing()
         {
-            var release = JObject.Parse(File.ReadAllText(Path.Combine(Stubs, "release", "release.json")));
+            var release = JObject.Parse(File.ReadAllText(SampleRelease));
             release["files_scripts"] = "";
             File.WriteAllText(Path.Combine(folder, "release.json"), release.ToString());
             StartServer(Path.Combine(folder, "release.json"));
