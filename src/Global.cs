@@ -20,7 +20,7 @@ public static class Global
 
             if (proxyConfig != null && proxyConfig["UseProxy"] != null && proxyConfig["UseProxy"].ToObject<bool>())
             {
-                if (proxyConfig["UseDefault"] != null && proxyConfig["UseDefault"].ToObject<bool>())
+                if (proxyConfig["UseDefault"] != null && !proxyConfig["UseDefault"].ToObject<bool>())
                 {
                     var client = new WebClient();
                     var proxyServer = new WebProxy(proxyConfig["Direccion"].ToObject<string>(), proxyConfig["Puerto"].ToObject<int>());

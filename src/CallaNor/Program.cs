@@ -73,7 +73,11 @@ namespace CallaNor
                         }
 
                         instalar(installInfo);
-                    });
+                    }).ContinueWith(tarea =>
+                    {
+                        Global.ShowError("No es posible instalar la versión : " + tarea.Exception.InnerException.Message);
+                        Process.GetCurrentProcess().Kill();
+                    }, TaskContinuationOptions.OnlyOnFaulted);
                 };
                 Application.Run(installWindow);
             }
@@ -110,13 +114,18 @@ namespace CallaNor
                 var rootFolder = Global.RootFolder;
                 var appFolder = Global.RootFolder + "app/";
                 int preProgressPercentage = -1;
-                if (fm.DownloadFiles(Global.EndPoint,
+                if (!fm.DownloadFiles(Global.EndPoint,
                     installInfoData.sys_version, (webClient, downloadArgs) =>
                     {
                         if (downloadArgs.Cancelled)
                         {
                             Console.WriteLine("Cancelada");
                             return;
+                        }
+                        if (downloadArgs.Error != null)
+                        {
+                            Global.ShowError("No es posible descargar la versión : " + downloadArgs.Error.Message);
+                            Process.GetCurrentProcess().Kill();
                         }
                         Console.WriteLine("Termino descarga version:" + installInfoData.sys_version);
                         installWindow.marqueeText = "Instalando componentes";
@@ -161,7 +170,7 @@ namespace CallaNor
                         }
                     }))
                 {
-
+                    Process.GetCurrentProcess().Kill();
                 }
             }
             else Process.GetCurrentProcess().Kill();
@@ -207,7 +216,7 @@ namespace CallaNor
                         var installInfoData = Newtonsoft.Json.Linq.JToken.Parse(installInfo);
                         return installInfoData["key_version"].ToString();
                     }
-                    else return installInfo;
+                    else return "";
                 }
             }
             catch (Exception ex) { Console.WriteLine(ex); }

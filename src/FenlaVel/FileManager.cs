@@ -26,6 +26,7 @@ namespace FenlaVel
                 client.DownloadFileCompleted += (sender, args) =>
                 {
                     downloadComplete?.Invoke(sender,args);
+                    client.Dispose();
                 };
                 client.DownloadFileAsync(new Uri(repository + "/api/versions/"+version), downloadingFolder+"/"+ version);
                 return true;

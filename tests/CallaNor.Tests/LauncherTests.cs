@@ -58,14 +58,15 @@ namespace CallaNor.Tests
             return process;
         }
 
-        void StartServer(string releaseJson)
+        Process StartServer(string releaseJson)
         {
-            Start("python3", string.Format("\"{0}/version_server.py\" {1} \"{2}\" \"{0}/release/files\"", Stubs, port, releaseJson));
+            var server = Start("python3", string.Format("\"{0}/version_server.py\" {1} \"{2}\" \"{0}/release/files\"", Stubs, port, releaseJson));
             for (int i = 0; i < 100; i++)
             {
-                try { new TcpClient("127.0.0.1", port).Close(); return; }
+                try { new TcpClient("127.0.0.1", port).Close(); return server; }
                 catch (SocketException) { Thread.Sleep(100); }
             }
+            return server;
         }
 
         void Settings(string json)
@@ -100,34 +101,65 @@ namespace CallaNor.Tests
             Assert.Equal("|" + Path.Combine(folder, "app"), ClientLog());
         }
 
+        Process StartRunningClient()
+        {
+            File.Copy("/bin/sleep", Path.Combine(folder, "FenlaVelNetcore"));
+            return Start(Path.Combine(folder, "FenlaVelNetcore"), "300");
+        }
+
         [Fact]
         public void FirstInstallEndsRunningClientsAndStartsTheNewOne()
         {
             StartServer(SampleRelease);
             Settings("{\"EndPoint\": \"http://127.0.0.1:" + port + "\"}");
-            File.Copy("/bin/sleep", Path.Combine(folder, "FenlaVelNetcore"));
-            var runningClient = Start(Path.Combine(folder, "FenlaVelNetcore"), "300");
+            var runningClient = StartRunningClient();
 
             AssertInstalled();
             Assert.True(runningClient.HasExited);
         }
 
-        [Fact]
-        public void InstallGoesThroughTheProxy()
+        [Theory]
+        [InlineData(false)] // the server can't be reached, so there is no install info
+        [InlineData(true)]  // the server goes away while a running client is ended, before the download
+        public void FailedInstallShowsTheErrorAndEndsTheLauncher(bool serverGoesAway)
         {
-            StartServer(SampleRelease);
-            Settings("{\"EndPoint\": \"http://valdevia.invalid\", \"Proxy\": {\"UseProxy\": true, \"UseDefault\": true, \"Direccion\": \"127.0.0.1\", \"Puerto\": " + port + "}}");
-            File.WriteAllText(Path.Combine(folder, "appsettings.json"), "{\"Version\": \"2.0.0\"}");
+            Settings("{\"EndPoint\": \"http://127.0.0.1:" + port + "\"}");
+            if (serverGoesAway)
+            {
+                var server = StartServer(SampleRelease);
+                StartRunningClient();
+                Start("sh", "-c \"xdotool search --sync --name ^Instalaci >/dev/null && kill " + server.Id + "\"");
+            }
+            Start("xdotool", "search --sync --name ^Error$ windowfocus --sync %1 key Return"); // answers the error box
 
-            AssertInstalled();
+            Assert.Equal(137, RunLauncher());
+            Assert.False(File.Exists(Path.Combine(folder, "appsettings.json")));
         }
 
         [Theory]
-        [InlineData(true)]
         [InlineData(false)]
-        public void InstalledVersionStartsTheClientWithTheArguments(bool serverUp)
+        [InlineData(true)] // the system's proxy: under Mono, http_proxy
+        public void InstallGoesThroughTheProxy(bool useDefault)
         {
-            if (serverUp) StartServer(SampleRelease);
+            StartServer(SampleRelease);
+            var address = useDefault ? "" : ", \"Direccion\": \"127.0.0.1\", \"Puerto\": " + port;
+            Settings("{\"EndPoint\": \"http://valdevia.invalid\", \"Proxy\": {\"UseProxy\": true, \"UseDefault\": " + (useDefault ? "true" : "false") + address + "}}");
+            File.WriteAllText(Path.Combine(folder, "appsettings.json"), "{\"Version\": \"2.0.0\"}");
+
+            var systemProxy = Environment.GetEnvironmentVariable("http_proxy");
+            Environment.SetEnvironmentVariable("http_proxy", useDefault ? "http://127.0.0.1:" + port : null);
+            try { AssertInstalled(); }
+            finally { Environment.SetEnvironmentVariable("http_proxy", systemProxy); }
+        }
+
+        [Theory]
+        [InlineData("release")]
+        [InlineData("")] // the server has no release: it answers an empty string
+        [InlineData(null)] // the server can't be reached
+        public void InstalledVersionStartsTheClientWithTheArguments(string release)
+        {
+            if (release == "") File.WriteAllText(Path.Combine(folder, "release.json"), "");
+            if (release != null) StartServer(release == "" ? Path.Combine(folder, "release.json") : SampleRelease);
             Settings("{\"EndPoint\": \"http://127.0.0.1:" + port + "\"}");
             File.WriteAllText(Path.Combine(folder, "appsettings.json"), "{\"Version\": \"2.1.0\"}");
             Directory.CreateDirectory(Path.Combine(folder, "app"));
