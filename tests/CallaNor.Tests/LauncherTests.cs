@@ -127,10 +127,10 @@ namespace CallaNor.Tests
             if (serverGoesAway)
             {
                 var server = StartServer(SampleRelease);
-                StartRunningClient();
-                Start("sh", "-c \"xdotool search --sync --name ^Instalaci >/dev/null && kill " + server.Id + "\"");
+                var runningClient = StartRunningClient();
+                new Thread(() => { runningClient.WaitForExit(); server.Kill(); }).Start();
             }
-            Start("xdotool", "search --sync --name ^Error$ windowfocus --sync %1 key Return"); // answers the error box
+            Start("sh", "-c \"until xdotool search --sync --onlyvisible --name ^Error$ windowfocus --sync %1 key Return; do sleep 0.5; done\""); // answers the error box once it can take the focus
 
             Assert.Equal(137, RunLauncher());
             Assert.False(File.Exists(Path.Combine(folder, "appsettings.json")));
