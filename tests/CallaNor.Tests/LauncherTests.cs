@@ -128,7 +128,7 @@ namespace CallaNor.Tests
             {
                 var server = StartServer(SampleRelease);
                 var runningClient = StartRunningClient();
-                new Thread(() => { runningClient.WaitForExit(); server.Kill(); }).Start();
+                new Thread(() => { runningClient.WaitForExit(); try { server.Kill(); } catch { } }).Start(); // Dispose may have ended it first
             }
             Start("sh", "-c \"until xdotool search --sync --onlyvisible --name ^Error$ windowfocus --sync %1 key Return; do sleep 0.5; done\""); // answers the error box once it can take the focus
 
