@@ -78,7 +78,7 @@ public static class Global
                 File.WriteAllText(filePath, output);
             }
         }
-        catch (Exception ex)
+        catch (Exception)
         {
             ShowError("Error al escribir en el archivo de configuracion");
             System.Console.WriteLine("Error writing app settings"); }

@@ -55,7 +55,7 @@ namespace CallaNor
                                     item.Kill();
 
                                 }
-                                catch (Exception ex)
+                                catch (Exception)
                                 {
 
                                 }
@@ -83,7 +83,6 @@ namespace CallaNor
             }
             else
             {
-                    var rootFolder = Global.RootFolder;
                     var appFolder = Global.RootFolder+ "app/";
 
                     Process proc = new Process();
@@ -111,7 +110,6 @@ namespace CallaNor
             {
 
                 FileManager fm = new FileManager();
-                var rootFolder = Global.RootFolder;
                 var appFolder = Global.RootFolder + "app/";
                 int preProgressPercentage = -1;
                 if (!fm.DownloadFiles(Global.EndPoint,
@@ -192,7 +190,7 @@ namespace CallaNor
                
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             return "";
